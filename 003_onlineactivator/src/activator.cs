@@ -40,6 +40,8 @@ namespace onlineactivator
             cbProducts.DataSource = _items;
             cbProducts.DisplayMember = "Text";
             cbProducts.ValueMember = "Value";
+            // Binding selects the first product; clear it so nothing is preselected.
+            cbProducts.SelectedIndex = -1;
             // Attached only after binding, so the selection changes caused by setting DataSource
             // and ValueMember don't trigger a license lookup.
             cbProducts.SelectedValueChanged += cbProducts_SelectedIndexChanged;
