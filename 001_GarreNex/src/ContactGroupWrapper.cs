@@ -1,9 +1,7 @@
-using Hurst.VirtualKeyboard;
 using log4net;
 using Microsoft.Lync.Model;
 using Microsoft.Lync.Model.Conversation;
 using Microsoft.Lync.Model.Group;
-using Microsoft.Lync.Model.Roaming;
 using Microsoft.Win32;
 using System;
 using System.Collections.Concurrent;

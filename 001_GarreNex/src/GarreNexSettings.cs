@@ -31,7 +31,7 @@ namespace GarreNex
         /// With no XmlArray attribute, these lists serialize as wrapper elements named after the
         /// property, each child named after the item type, such as "company" inside "companies".
         /// </summary>
-        public List<company> companies { get; set; }
+        public List<InstallerModule.company> companies { get; set; }
         public List<Language> Languages { get; set; }
 
         [XmlElement]

@@ -774,6 +774,15 @@ namespace GarreNex
             file.Save(System.IO.Path.Combine(desktopPath, "GarreNex.lnk"), false);
         }
 
+        /// <summary>
+        /// The shell's COM class that implements IShellLink and IPersistFile.
+        /// </summary>
+        [ComImport]
+        [Guid("00021401-0000-0000-C000-000000000046")]
+        internal class ShellLink
+        {
+        }
+
         [ComImport]
         [Guid("000214F9-0000-0000-C000-000000000046")]
         [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]

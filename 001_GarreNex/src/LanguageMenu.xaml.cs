@@ -2,10 +2,8 @@ using System.Windows.Controls;
 using System.ComponentModel;
 
 using System.Windows;
-using Microsoft.Lync.Model.Extensibility;
 using Microsoft.Lync.Model.Conversation;
 using Microsoft.Lync.Model;
-using Hurst.VirtualKeyboard;
 using System.Diagnostics;
 
 using System.Runtime.CompilerServices;

@@ -766,7 +766,7 @@ namespace GarreNex
             
         }
 
-        public Contact fetchContactCard(string searchName)
+        public Microsoft.Lync.Model.Contact fetchContactCard(string searchName)
         {
               return _LyncClient.ContactManager.GetContactByUri(searchName);
         }

@@ -2,11 +2,9 @@ using System.Windows.Controls;
 using System.ComponentModel;
 
 using System.Windows;
-using Microsoft.Lync.Model.Extensibility;
 using System;
 using Microsoft.Lync.Model.Conversation;
 using Microsoft.Lync.Model;
-using Hurst.VirtualKeyboard;
 using System.Diagnostics;
 
 using System.Collections.ObjectModel;

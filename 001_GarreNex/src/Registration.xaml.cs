@@ -16,7 +16,6 @@ using System.Net.Http;
 using System.Windows.Threading;
 using System.Timers;
 using System.Net.Security;
-using Hurst.VirtualKeyboard;
 using PasswordDialogDemo;
 
 namespace GarreNex
@@ -294,6 +293,9 @@ namespace GarreNex
         }
 
         private void Registration_Loaded(object sender, RoutedEventArgs e){
+            var langMenu = SubMenuViewModelContext.SelectionButtonVM.LangMenuControl;
+            (langMenu.Parent as Panel)?.Children.Remove(langMenu);
+            grdLangMenu.Children.Add(langMenu);
             
             // This runs each time the page loads, so every visitor starts with empty fields and no
             // host.

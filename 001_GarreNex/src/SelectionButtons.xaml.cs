@@ -8,6 +8,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Shapes;
+using System.Diagnostics;
 
 
 namespace GarreNex
@@ -35,6 +36,10 @@ namespace GarreNex
 
         private void SelectionButtons_Loaded(object sender, RoutedEventArgs e)
         {
+            // The one language menu moves to the menu of the page being shown.
+            var langMenu = SubMenuViewModelContext.SelectionButtonVM.LangMenuControl;
+            (langMenu.Parent as Panel)?.Children.Remove(langMenu);
+            grdLanguageMenu.Children.Add(langMenu);
                    
             // Registration shows two buttons, register and checkout, so it counts as 2 towards the
             // height split.

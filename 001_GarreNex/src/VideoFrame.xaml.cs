@@ -32,6 +32,7 @@ namespace GarreNex
 
         private void videoIntroControl_MediaEnded(object sender, RoutedEventArgs e)
         {
+            IntroVideoEnded?.Invoke(this, e);
 
 
             // Replay the intro video while the main screen is shown

@@ -2,6 +2,9 @@ using GarreNex.Data;
 using GarreNex.Data.Model;
 using Xunit;
 
+// The WinForms and client tests share a display and timers: run one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace GarreNex.Tests
 {
     public class DataModelTests

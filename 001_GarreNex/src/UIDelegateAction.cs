@@ -1,0 +1,11 @@
+namespace GarreNex
+{
+    /// <summary>
+    /// What VideoFrameViewModel.UpdateFormControl does to the video panels.
+    /// </summary>
+    public enum UIDelegateAction
+    {
+        ShowPreRecordedVideo,
+        UpdateVideoControl
+    }
+}

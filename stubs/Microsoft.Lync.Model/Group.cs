@@ -1,0 +1,81 @@
+// Stand-in for the Skype for Business client SDK's contact groups (Microsoft.Lync.Model.Group),
+// part of the plain simulation in LyncClient.cs.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace Microsoft.Lync.Model.Group
+{
+    public enum GroupType
+    {
+        CustomGroup,
+        FavoriteContacts,
+        DistributionGroup
+    }
+
+    public class GroupMemberChangedEventArgs : EventArgs
+    {
+        internal GroupMemberChangedEventArgs(Contact contact)
+        {
+            Contact = contact;
+        }
+
+        public Contact Contact { get; private set; }
+    }
+
+    public class Group : IEnumerable<Contact>
+    {
+        private readonly List<Contact> members = new List<Contact>();
+
+        internal Group(string name, GroupType type)
+        {
+            Name = name;
+            Type = type;
+        }
+
+        public string Name { get; private set; }
+        public GroupType Type { get; private set; }
+        public int Count { get { return members.Count; } }
+        public Contact this[int index] { get { return members[index]; } }
+
+        public event EventHandler<GroupMemberChangedEventArgs> ContactAdded;
+        public event EventHandler<GroupMemberChangedEventArgs> ContactRemoved;
+
+        /// <summary>
+        /// Stand-in only: the user adds a contact to this group.
+        /// </summary>
+        public void Add(Contact contact)
+        {
+            members.Add(contact);
+            ContactAdded?.Invoke(this, new GroupMemberChangedEventArgs(contact));
+        }
+
+        /// <summary>
+        /// Stand-in only: the user removes a contact from this group.
+        /// </summary>
+        public void Remove(Contact contact)
+        {
+            if (members.Remove(contact))
+            {
+                ContactRemoved?.Invoke(this, new GroupMemberChangedEventArgs(contact));
+            }
+        }
+
+        public IEnumerator<Contact> GetEnumerator()
+        {
+            return members.GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+    }
+
+    public class DistributionGroup : Group
+    {
+        internal DistributionGroup(string name) : base(name, GroupType.DistributionGroup)
+        {
+        }
+    }
+}
