@@ -76,6 +76,6 @@ namespace GarreNex
         public string Logo { get; set; }
         public string AzureADGroup { get; set; }
         public ObservableCollection<ContactWrapper> Contacts { get; set; } = new ObservableCollection<ContactWrapper>();
-        public List<GraphUser> GraphUsers { get; set; } = new List<GraphUser>();
+        public List<GraphUser> GraphUsers { get; set; }
     }
 }

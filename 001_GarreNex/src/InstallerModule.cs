@@ -540,7 +540,7 @@ namespace GarreNex
                     hioldSetting.AllowVoiceRecognition = hinsSetting.AllowVoiceRecognition;
                 }
 
-                if (hioldSetting.Languages == null)
+                if (hioldSetting.Languages == null || hioldSetting.Languages.Count == 0)
                 {
                     hioldSetting.Languages = hinsSetting.Languages;
                 }
