@@ -40,6 +40,10 @@ namespace GarreNex
         public string listName { get; set; }
         public string tenant { get; set; }
         public RegisterFieldsRequired RequiredFields { get; set; }
+        /// <summary>
+        /// As the file has them; the registration page turns them into visibilities.
+        /// </summary>
+        public RegisterFields RegistrationDisplayFields { get; set; }
         public DirectorySourceEnum DirectorySourceEnum { get; set; }
     }
 

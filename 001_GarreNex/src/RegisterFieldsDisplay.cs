@@ -15,5 +15,26 @@ namespace GarreNex
 		public Visibility LicensePlate { get; set; }
 
         public Visibility PersonToVisit { get; set; }
+
+        private static Visibility shown(string flag)
+        {
+            return string.Equals(flag?.Trim(), "true", System.StringComparison.OrdinalIgnoreCase) ? Visibility.Visible : Visibility.Collapsed;
+        }
+
+        /// <summary>
+        /// A field the settings set to anything but "true" is not shown; without the list, all are.
+        /// </summary>
+        public static RegisterFieldsDisplay FromSettings(RegisterFields fields)
+        {
+            return fields == null ? new RegisterFieldsDisplay() : new RegisterFieldsDisplay
+            {
+                FirstName = shown(fields.FirstName),
+                LastName = shown(fields.LastName),
+                Email = shown(fields.Email),
+                CompanyName = shown(fields.CompanyName),
+                LicensePlate = shown(fields.LicensePlate),
+                PersonToVisit = shown(fields.PersonToVisit)
+            };
+        }
     }
 }

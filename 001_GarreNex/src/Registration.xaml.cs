@@ -111,6 +111,8 @@ namespace GarreNex
             get{return this.thisParent;}
         }
 
+        public RegisterFieldsDisplay DisplayFields { get; private set; }
+
         private RegisViewModel _regisViewModel = new RegisViewModel();
 
         public RegisViewModel RegisViewModel{
@@ -133,6 +135,7 @@ namespace GarreNex
         public Registration(){
             try{
                 this.thisParent = Switcher.pageSwitcher;
+                DisplayFields = RegisterFieldsDisplay.FromSettings(this.thisParent.Settings.RegistrationDisplayFields);
                 InitializeComponent();
                 DataContext = this;
 

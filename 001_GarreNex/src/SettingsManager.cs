@@ -58,6 +58,7 @@ namespace GarreNex
                 siteName = file.siteName,
                 listName = file.listName,
                 tenant = file.tenant,
+                RegistrationDisplayFields = file.RegistrationDisplayFields,
                 DirectorySourceEnum = string.Equals(file.DirectoryLookupConnection?.Trim(), "Teams", StringComparison.OrdinalIgnoreCase)
                     ? DirectorySourceEnum.Teams : DirectorySourceEnum.SFB
             };
