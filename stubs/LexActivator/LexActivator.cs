@@ -10,15 +10,15 @@ namespace Cryptlex
     {
         public const int LA_OK = 0;
         public const int LA_FAIL = 1;
-        public const int LA_EXPIRED = 20;
-        public const int LA_SUSPENDED = 21;
-        public const int LA_GRACE_PERIOD_OVER = 22;
-        public const int LA_E_PRODUCT_ID = 43;
-        public const int LA_E_LICENSE_KEY = 54;
+        public const int LA_EXPIRED = 2;
+        public const int LA_SUSPENDED = 3;
+        public const int LA_GRACE_PERIOD_OVER = 4;
+        public const int LA_E_PRODUCT_ID = 10;
+        public const int LA_E_LICENSE_KEY = 11;
         /// <summary>
         /// This stand-in's own code: the licence server refused the activation.
         /// </summary>
-        public const int LA_E_ACTIVATION_REFUSED = 90;
+        public const int LA_E_ACTIVATION_REFUSED = 12;
     }
 
     public class LexActivatorException : Exception

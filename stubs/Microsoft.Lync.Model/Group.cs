@@ -9,7 +9,6 @@ namespace Microsoft.Lync.Model.Group
     public enum GroupType
     {
         CustomGroup,
-        FavoriteContacts,
         DistributionGroup
     }
 
@@ -35,8 +34,6 @@ namespace Microsoft.Lync.Model.Group
 
         public string Name { get; private set; }
         public GroupType Type { get; private set; }
-        public int Count { get { return members.Count; } }
-        public Contact this[int index] { get { return members[index]; } }
 
         public event EventHandler<GroupMemberChangedEventArgs> ContactAdded;
         public event EventHandler<GroupMemberChangedEventArgs> ContactRemoved;

@@ -94,6 +94,20 @@ namespace GarreNex.Tests
         }
 
         [Fact]
+        public void ALostNetworkIsReportedOnEverySecondRetry()
+        {
+            var lost = new BlockingCollection<LyncConnectEventArgs>();
+            manager.LostNetworkConnection += e => lost.Add(e);
+            client.LoseNetwork(unchecked((int)0x80EE00BD), 2000);
+            Assert.Equal(LyncEventCode.LostNetwork, Take(signIns).Item2.Code);
+            LyncConnectEventArgs early;
+            Assert.False(lost.TryTake(out early, 300));
+            client.LoseNetwork(unchecked((int)0x80EE00BD), 2000);
+            Assert.Equal(LyncEventCode.LostNetwork, Take(signIns).Item2.Code);
+            Assert.Equal("Lost Network Connectivity : Retrying sign-in (Delay started at 4 secs.), Status Code: 0x80EE00BD", Take(lost).LyncEventMsg);
+        }
+
+        [Fact]
         public void AnAnsweredVideoCallConnectsAndEndsWhenTheStaffHangsUp()
         {
             SignIn();
