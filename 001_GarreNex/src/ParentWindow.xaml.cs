@@ -370,7 +370,7 @@ namespace GarreNex
                     all.AddRange(company.GraphUsers);
                 }
                 CombineUsersMultipleCompanyForRegisPage = all;
-                DefaultGraphContacts = Settings.Companies.Count > 0 ? Settings.Companies[0].GraphUsers : all;
+                DefaultGraphContacts = Settings.Companies.FirstOrDefault()?.GraphUsers ?? all;
                 await GraphAPIHelper.getAccessToken(Settings);
                 CanAccessGraph = true;
             }
