@@ -46,12 +46,7 @@ namespace GarreNex
             SearchGuestsCommand = new NoParamCommand(SearchGuests);
             CheckoutGuestCommand = new NoParamCommand(CheckoutGuest);
             SelectGuest = new RelayCommand<RegisViewModel>(SelectGuestHandler);
-            Loaded += (s, e) =>
-            {
-                var langMenu = SubMenuViewModelContext.SelectionButtonVM.LangMenuControl;
-                (langMenu.Parent as Panel)?.Children.Remove(langMenu);
-                grdLangMenu.Children.Add(langMenu);
-            };
+            Loaded += (s, e) => SubMenuViewModelContext.SelectionButtonVM.HostLanguageMenu(grdLangMenu);
         }
 
         public void initDefaultPage()

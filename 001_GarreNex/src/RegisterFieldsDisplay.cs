@@ -18,7 +18,7 @@ namespace GarreNex
 
         private static Visibility shown(string flag)
         {
-            return string.Equals(flag?.Trim(), "true", System.StringComparison.OrdinalIgnoreCase) ? Visibility.Visible : Visibility.Collapsed;
+            return SettingsManager.isTrue(flag) ? Visibility.Visible : Visibility.Collapsed;
         }
 
         /// <summary>

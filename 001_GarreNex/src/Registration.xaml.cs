@@ -296,9 +296,7 @@ namespace GarreNex
         }
 
         private void Registration_Loaded(object sender, RoutedEventArgs e){
-            var langMenu = SubMenuViewModelContext.SelectionButtonVM.LangMenuControl;
-            (langMenu.Parent as Panel)?.Children.Remove(langMenu);
-            grdLangMenu.Children.Add(langMenu);
+            SubMenuViewModelContext.SelectionButtonVM.HostLanguageMenu(grdLangMenu);
             
             // This runs each time the page loads, so every visitor starts with empty fields and no
             // host.

@@ -47,6 +47,15 @@ namespace GarreNex
             }
         }
 
+        /// <summary>
+        /// The one language menu moves into the menu grid of the page being shown.
+        /// </summary>
+        public void HostLanguageMenu(System.Windows.Controls.Panel host)
+        {
+            (LangMenuControl.Parent as System.Windows.Controls.Panel)?.Children.Remove(LangMenuControl);
+            host.Children.Add(LangMenuControl);
+        }
+
         public event PropertyChangedEventHandler PropertyChanged;
         public void OnPropertyChanged(string propertyName)
         {

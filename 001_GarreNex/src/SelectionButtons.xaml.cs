@@ -36,10 +36,7 @@ namespace GarreNex
 
         private void SelectionButtons_Loaded(object sender, RoutedEventArgs e)
         {
-            // The one language menu moves to the menu of the page being shown.
-            var langMenu = SubMenuViewModelContext.SelectionButtonVM.LangMenuControl;
-            (langMenu.Parent as Panel)?.Children.Remove(langMenu);
-            grdLanguageMenu.Children.Add(langMenu);
+            SubMenuViewModelContext.SelectionButtonVM.HostLanguageMenu(grdLanguageMenu);
                    
             // Registration shows two buttons, register and checkout, so it counts as 2 towards the
             // height split.

@@ -27,7 +27,7 @@ namespace GarreNex
             return int.Parse(seconds) * 1000;
         }
 
-        private static bool isTrue(string flag)
+        internal static bool isTrue(string flag)
         {
             return string.Equals(flag?.Trim(), "true", StringComparison.OrdinalIgnoreCase);
         }
