@@ -76,11 +76,13 @@ namespace GarreNex
         }
 
         /// <summary>
-        /// Back to the unsearched list of the current company.
+        /// Back to the unsearched list of the current company, shown in place of the video frame.
         /// </summary>
         public void initDefaultDir()
         {
             Switcher.currentScreen = ControlScreen.PurgeSearchScreen;
+            thisParent.ContactCardVisibility = Visibility.Visible;
+            thisParent.VideoFrameVisibility = Visibility.Hidden;
             tbSearch.Text = "";
             _lastInputTime = DateTime.Now;
             if (thisParent.Settings.DirectorySourceEnum == DirectorySourceEnum.SFB)
@@ -129,7 +131,7 @@ namespace GarreNex
         }
 
         /// <summary>
-        /// Calls the picked person; the contact card comes back when VideoFrameViewModel sees the call end.
+        /// Calls the picked person; the list comes back when the call ends or cannot start, or when the page is shown again.
         /// </summary>
         private async void callContact(string sipAddress, string name)
         {

@@ -360,14 +360,21 @@ namespace GarreNex
         {
             if (callTimer != null)
             {
+                // A call completes once: the timeout and the Disconnected state that follows it
+                // both come here, and only the first finds the timer running. The timer stops
+                // before CallCompleted, which may already start the next call's timer.
+                lock (callTimer)
+                {
+                    if (!callTimer.Enabled)
+                        return;
+                    callTimer.Stop();
+                }
                 try
                 {
                     activeContact.ActiveCall = false;
                     // CallCompleted is invoked without a null check, so a subscriber must exist
                     // before any call is stopped or this throws and is wrapped as CustomException.
                     CallCompleted();
-                    callTimer.Stop();
-                    callTimer.Enabled = false;
                 }
                 catch (Exception err)
                 {
@@ -386,6 +393,9 @@ namespace GarreNex
                 {
                     if (CallQueueConversation == null)
                     {
+                        // The timeout completes this call itself; the Disconnected that End() causes
+                        // may come after the next call has started and must not end that one.
+                        ActiveConversation.Modalities[ModalityTypes.AudioVideo].ModalityStateChanged -= LyncManager_ModalityStateChanged;
                         ActiveConversation.End();
                         stopCallTimer();
                     }

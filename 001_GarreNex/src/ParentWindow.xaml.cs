@@ -180,7 +180,11 @@ namespace GarreNex
             DataContext = this;
 
             Switcher.Switch(Pages.MainPage);
-            _lyncManager.IsLoggedIn(Settings.LoginCredentials.username, Settings.LoginCredentials.windowsusername, Settings.LoginCredentials.password);
+            // A client that is already signed in raises no SignInCompleted: its true return takes that path.
+            if (_lyncManager.IsLoggedIn(Settings.LoginCredentials.username, Settings.LoginCredentials.windowsusername, Settings.LoginCredentials.password))
+            {
+                _lyncManager_SignInCompleted(true, new LyncConnectEventArgs(true, "User: " + Settings.LoginCredentials.username));
+            }
             Loaded += async (s, e) => await loadGraphContacts();
         }
 
@@ -251,6 +255,12 @@ namespace GarreNex
                 if (Switcher.currentScreen == ControlScreen.Receptionist && contact.IsLastIndexInCascadeList)
                 {
                     Switcher.Switch(Pages.MainPage);
+                }
+                else if (Switcher.currentScreen == ControlScreen.Default)
+                {
+                    ContactDirectory directory = (ContactDirectory)Pages.GetContactDirPageNotSwitch;
+                    directory.initDefaultDir();
+                    directory.startSearchNoInputTimer();
                 }
                 return;
             }

@@ -130,12 +130,21 @@ namespace GarreNex.Tests
         }
 
         [Fact]
-        public void ACallNobodyAnswersEndsAtTheTimeout()
+        public void ACallNobodyAnswersEndsOnceAtTheTimeoutAndTheNextContactRings()
         {
             LyncClient.Reset();
             var impatient = new LyncManager(new List<OpenRelay>(), 300);
-            var ended = new BlockingCollection<string>();
-            impatient.CallCompleted += () => ended.Add("completed");
+            var ended = new BlockingCollection<Conversation>();
+            var next = new VideoContact { Sipaddress = "next@example.com" };
+            // The cascade calls the next contact as soon as a call completes, before the client
+            // has reported the timed-out conversation as disconnected.
+            int completions = 0;
+            impatient.CallCompleted += () =>
+            {
+                ended.Add(impatient.LyncActiveConversation);
+                if (Interlocked.Increment(ref completions) == 1)
+                    impatient.StartVideoCall(next);
+            };
             var signedIn = new BlockingCollection<bool>();
             impatient.SignInCompleted += (ok, e) => signedIn.Add(ok);
             impatient.IsLoggedIn("kiosk@example.com", "EXAMPLE\\kiosk", "secret");
@@ -143,9 +152,14 @@ namespace GarreNex.Tests
 
             var started = DateTime.Now;
             Assert.True(impatient.StartVideoCall(new VideoContact { Sipaddress = "nobody@example.com" }));
-            Take(ended);
+            Conversation first = Take(ended);
             Assert.True(DateTime.Now - started >= TimeSpan.FromMilliseconds(250));
-            Assert.Equal(ConversationState.Terminated, impatient.LyncActiveConversation.State);
+            Assert.Equal(ConversationState.Terminated, first.State);
+            WaitFor(() => impatient.LyncActiveConversation.Modalities[ModalityTypes.AudioVideo].State == ModalityState.Connecting);
+            Assert.NotSame(first, impatient.LyncActiveConversation);
+            Assert.Same(impatient.LyncActiveConversation, Take(ended));
+            Conversation late;
+            Assert.False(ended.TryTake(out late, 500));
         }
 
         [Fact]
