@@ -1,8 +1,7 @@
 // Stand-in for Cryptlex's LexActivator client (not served by any registry here). It keeps the
-// product, key and metadata it is given, but its licence server always refuses: no call ever
+// product and key it is given, but its licence server always refuses: no call ever
 // yields LA_OK, no licence is genuine, and every activation is refused with LA_E_ACTIVATION_REFUSED.
 using System;
-using System.Collections.Generic;
 
 namespace Cryptlex
 {
@@ -23,11 +22,8 @@ namespace Cryptlex
 
     public class LexActivatorException : Exception
     {
-        public int Code { get; private set; }
-
         public LexActivatorException(int code) : base("LexActivator error " + code)
         {
-            Code = code;
         }
     }
 
@@ -38,14 +34,14 @@ namespace Cryptlex
             LA_USER = 1
         }
 
-        private static string productFile;
         private static string productId;
         private static string licenseKey = "";
-        private static readonly Dictionary<string, string> activationMetadata = new Dictionary<string, string>();
 
+        /// <summary>
+        /// The product data file is only read by a real server request, which never succeeds here.
+        /// </summary>
         public static void SetProductFile(string filePath)
         {
-            productFile = filePath;
         }
 
         public static void SetProductId(string productId, PermissionFlags flags)
@@ -71,9 +67,11 @@ namespace Cryptlex
             LexActivator.licenseKey = licenseKey;
         }
 
+        /// <summary>
+        /// Metadata goes with an activation, and the server refuses every activation.
+        /// </summary>
         public static void SetActivationMetadata(string key, string value)
         {
-            activationMetadata[key] = value;
         }
 
         /// <summary>

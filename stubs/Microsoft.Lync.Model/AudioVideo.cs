@@ -1,6 +1,6 @@
 // Stand-in for the Skype for Business client SDK's audio and video (Microsoft.Lync.Model.Conversation.AudioVideo),
 // part of the plain simulation in LyncClient.cs. It renders nothing: its video windows only keep
-// the position, owner and style they are given.
+// the owner and style they are given.
 using System;
 
 namespace Microsoft.Lync.Model.Conversation.AudioVideo
@@ -18,8 +18,7 @@ namespace Microsoft.Lync.Model.Conversation.AudioVideo
 
     public enum ChannelAction
     {
-        Start,
-        Stop
+        Start
     }
 
     public class ChannelStateChangedEventArgs : EventArgs
@@ -39,17 +38,9 @@ namespace Microsoft.Lync.Model.Conversation.AudioVideo
         public int WindowStyle { get; set; }
         public int Owner { get; set; }
         public int Visible { get; set; }
-        public int Left { get; private set; }
-        public int Top { get; private set; }
-        public int Width { get; private set; }
-        public int Height { get; private set; }
 
         public void SetWindowPosition(int left, int top, int width, int height)
         {
-            Left = left;
-            Top = top;
-            Width = width;
-            Height = height;
         }
     }
 
@@ -85,20 +76,18 @@ namespace Microsoft.Lync.Model.Conversation.AudioVideo
 
     public class VideoChannel
     {
-        private const int SetupDelayMilliseconds = 20;
         private readonly LyncClient client;
         private readonly AVModality modality;
+        private ChannelState state = ChannelState.None;
 
         internal VideoChannel(LyncClient client, AVModality modality)
         {
             this.client = client;
             this.modality = modality;
-            State = ChannelState.None;
         }
 
         public event EventHandler<ChannelStateChangedEventArgs> StateChanged;
 
-        public ChannelState State { get; private set; }
         /// <summary>
         /// The windows exist while video flows.
         /// </summary>
@@ -107,8 +96,8 @@ namespace Microsoft.Lync.Model.Conversation.AudioVideo
 
         internal void SetState(ChannelState newState)
         {
-            var oldState = State;
-            State = newState;
+            var oldState = state;
+            state = newState;
             bool flowing = newState == ChannelState.Send || newState == ChannelState.Receive || newState == ChannelState.SendReceive;
             CaptureVideoWindow = flowing ? CaptureVideoWindow ?? new VideoWindow() : null;
             RenderVideoWindow = flowing ? RenderVideoWindow ?? new VideoWindow() : null;
@@ -117,11 +106,7 @@ namespace Microsoft.Lync.Model.Conversation.AudioVideo
 
         public bool CanInvoke(ChannelAction action)
         {
-            if (action == ChannelAction.Start)
-            {
-                return State == ChannelState.None || State == ChannelState.Inactive;
-            }
-            return State != ChannelState.None && State != ChannelState.Inactive;
+            return state == ChannelState.None || state == ChannelState.Inactive;
         }
 
         /// <summary>
@@ -136,7 +121,7 @@ namespace Microsoft.Lync.Model.Conversation.AudioVideo
                     throw new LyncClientException("The video is already started");
                 }
                 // The server takes a moment to set the call up before it rings.
-                System.Threading.Thread.Sleep(SetupDelayMilliseconds);
+                System.Threading.Thread.Sleep(LyncClient.SetupDelayMilliseconds);
                 modality.SetState(ModalityState.Connecting);
                 SetState(ChannelState.Connecting);
                 return null;

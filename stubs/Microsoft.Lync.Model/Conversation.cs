@@ -164,7 +164,12 @@ namespace Microsoft.Lync.Model.Conversation
             {
                 participants.Add(participant);
             }
-            client.Post(() => ParticipantAdded?.Invoke(this, new ParticipantCollectionChangedEventArgs(participant)));
+            client.Post(() =>
+            {
+                // The server takes a moment to add the participant, as it does to ring a contact.
+                System.Threading.Thread.Sleep(LyncClient.SetupDelayMilliseconds);
+                ParticipantAdded?.Invoke(this, new ParticipantCollectionChangedEventArgs(participant));
+            });
             return participant;
         }
 

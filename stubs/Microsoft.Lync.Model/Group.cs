@@ -14,12 +14,6 @@ namespace Microsoft.Lync.Model.Group
 
     public class GroupMemberChangedEventArgs : EventArgs
     {
-        internal GroupMemberChangedEventArgs(Contact contact)
-        {
-            Contact = contact;
-        }
-
-        public Contact Contact { get; private set; }
     }
 
     public class Group : IEnumerable<Contact>
@@ -44,18 +38,7 @@ namespace Microsoft.Lync.Model.Group
         public void Add(Contact contact)
         {
             members.Add(contact);
-            ContactAdded?.Invoke(this, new GroupMemberChangedEventArgs(contact));
-        }
-
-        /// <summary>
-        /// Stand-in only: the user removes a contact from this group.
-        /// </summary>
-        public void Remove(Contact contact)
-        {
-            if (members.Remove(contact))
-            {
-                ContactRemoved?.Invoke(this, new GroupMemberChangedEventArgs(contact));
-            }
+            ContactAdded?.Invoke(this, new GroupMemberChangedEventArgs());
         }
 
         public IEnumerator<Contact> GetEnumerator()

@@ -103,6 +103,10 @@ namespace Microsoft.Lync.Model
 
     public class LyncClient
     {
+        /// <summary>
+        /// The time the server takes to set up a call or add a participant.
+        /// </summary>
+        internal const int SetupDelayMilliseconds = 20;
         private static LyncClient current;
         private readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
         private ClientState state = ClientState.Uninitialized;
@@ -336,16 +340,11 @@ namespace Microsoft.Lync.Model
 
     public class ContactSubscription
     {
-        private readonly List<Contact> contacts = new List<Contact>();
-
-        public IList<Contact> Contacts { get { return contacts.AsReadOnly(); } }
-
+        /// <summary>
+        /// Presence is not simulated, so a subscription brings no updates.
+        /// </summary>
         public void AddContact(Contact contact)
         {
-            if (!contacts.Contains(contact))
-            {
-                contacts.Add(contact);
-            }
         }
     }
 

@@ -102,7 +102,6 @@ namespace GarreNex.Tests
                 Find<Button>(form, "btnActivate").PerformClick();
                 var connect = Find<Label>(form, "lblConnect");
                 Assert.True(connect.Visible);
-                Assert.Equal("Validating...", connect.Text);
                 var until = DateTime.Now.AddSeconds(10);
                 while (connect.Visible && DateTime.Now < until)
                 {

@@ -24,10 +24,10 @@ namespace GarreNex.Tests
         [Fact]
         public void LengthLimitsCountTheUntrimmedText()
         {
-            var form = new RegisViewModel { LastName = new string('a', 100), CompanyName = new string('c', 201) };
+            var form = new RegisViewModel { LastName = " " + new string('a', 98) + " ", CompanyName = " " + new string('c', 199) + " " };
             Assert.Equal("", form["LastName"]);
             Assert.Equal("Company must be less than 200 characters", form["CompanyName"]);
-            form.LastName += "a";
+            form.LastName += " ";
             Assert.Equal("Last Name must be less than 100 characters", form["LastName"]);
         }
 
