@@ -35,29 +35,10 @@ namespace GarreNex
     /// <summary>
     /// A command that ignores its parameter.
     /// </summary>
-    public class NoParamCommand : ICommand
+    public class NoParamCommand : RelayCommand<object>
     {
-        private readonly Action _execute;
-
-        public NoParamCommand(Action execute)
+        public NoParamCommand(Action execute) : base(parameter => execute())
         {
-            _execute = execute;
-        }
-
-        public event EventHandler CanExecuteChanged
-        {
-            add { CommandManager.RequerySuggested += value; }
-            remove { CommandManager.RequerySuggested -= value; }
-        }
-
-        public bool CanExecute(object parameter)
-        {
-            return true;
-        }
-
-        public void Execute(object parameter)
-        {
-            _execute();
         }
     }
 }
