@@ -19,6 +19,6 @@ namespace GarreNex
         public Microsoft.Lync.Model.Contact Contact { get; private set; }
         public string DisplayName { get; private set; }
         public string FullName { get; private set; }
-        public string SipAddress { get; private set; }
+        public string SipAddress { get; set; }
     }
 }

@@ -260,14 +260,17 @@ namespace GarreNex
             {
                 try
                 {
-                    StreamWriter fs = new StreamWriter(iPath, false, Encoding.UTF8);
-                    XmlSerializer s = new XmlSerializer(typeof(T));
-                    s.Serialize(fs, val);
-                    fs.Close();
+                    using (StreamWriter fs = new StreamWriter(iPath, false, Encoding.UTF8))
+                    {
+                        XmlSerializer s = new XmlSerializer(typeof(T));
+                        s.Serialize(fs, val);
+                        fs.Close();
+                    }
                 }
                 catch (Exception ex)
                 {
                     LoggingManager.log.Error("Could not save XML file : " + iPath + "\n" + ex.Message, ex);
+                    throw;
                 }
             }
         }
@@ -316,7 +319,24 @@ namespace GarreNex
             {
                 foreach (FileInfo zippedFile in dirInfo.GetFiles("*.zip"))
                 {
-                    ZipFile.ExtractToDirectory(zippedFile.FullName, destDirectoryName);
+                    // Files left by an earlier install are overwritten, each kept inside the folder.
+                    string folder = dirInfo.FullName.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+                    using (ZipArchive archive = ZipFile.OpenRead(zippedFile.FullName))
+                    {
+                        foreach (ZipArchiveEntry entry in archive.Entries)
+                        {
+                            string entryPath = Path.GetFullPath(Path.Combine(folder, entry.FullName));
+                            if (!entryPath.StartsWith(folder, StringComparison.OrdinalIgnoreCase))
+                            {
+                                throw new IOException("Extracting " + entry.FullName + " would leave " + destDirectoryName);
+                            }
+                            Directory.CreateDirectory(Path.GetDirectoryName(entryPath));
+                            if (entry.Name != "")
+                            {
+                                entry.ExtractToFile(entryPath, true);
+                            }
+                        }
+                    }
                     File.Delete(zippedFile.FullName);
                 }
             }
@@ -345,6 +365,7 @@ namespace GarreNex
             {
                 string errMessage = ex.ToString() + Environment.NewLine;
                 createLog(errMessage, "install.log");
+                throw;
             }
         }
         public override void Commit(System.Collections.IDictionary savedState)
@@ -428,6 +449,7 @@ namespace GarreNex
             {
                 string errMessage = ex.ToString() + Environment.NewLine;
                 createLog(errMessage, "afterinstall.log");
+                throw;
             }
 
         }
@@ -743,7 +765,8 @@ namespace GarreNex
             {
                 DirectoryInfo dInfo = new DirectoryInfo(fullPath);
                 DirectorySecurity dSecurity = dInfo.GetAccessControl();
-                dSecurity.AddAccessRule(new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), FileSystemRights.FullControl, InheritanceFlags.ObjectInherit | InheritanceFlags.ContainerInherit, PropagationFlags.NoPropagateInherit, AccessControlType.Allow));
+                // The kiosk's users may read the settings it runs on; changing them stays with administrators.
+                dSecurity.AddAccessRule(new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null), FileSystemRights.ReadAndExecute, InheritanceFlags.ObjectInherit | InheritanceFlags.ContainerInherit, PropagationFlags.NoPropagateInherit, AccessControlType.Allow));
                 dInfo.SetAccessControl(dSecurity);
             }
             catch (Exception ex)

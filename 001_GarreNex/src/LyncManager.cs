@@ -344,10 +344,9 @@ namespace GarreNex
         {
             // The timer is created once and reused for later calls; activeContact must already be
             // set, which StartVideoCall does before calling this.
+            activeContact.ActiveCall = true;
             if (callTimer == null)
             {
-                activeContact.ActiveCall = true;
-
                 callTimer = new System.Timers.Timer();
                 callTimer.Elapsed += new ElapsedEventHandler(CallTimer_Elapsed);
                 callTimer.Interval = CallTimeoutInMilliSeconds;
@@ -408,8 +407,9 @@ namespace GarreNex
         public void StartIMConversation(string participantUri, string msg)
         {
             // sendIMOnly makes the participant-added handler send this message instead of starting
-            // video.
+            // video; a previous call's queue conversation is dropped so the message goes to this one.
             sendIMOnly = true;
+            CallQueueConversation = null;
             msgToSendFromRegistration = msg;
             contactToCall = participantUri;
             

@@ -419,7 +419,7 @@ namespace GarreNex
                     // Subscribe to contact presence change.
                     thisParent.groupContactSubscription.AddContact(c);
                     var cWrapper = new ContactWrapper(c);
-                    cWrapper.SipAddress.Replace("sip:", "");
+                    cWrapper.SipAddress = cWrapper.SipAddress.Replace("sip:", "");
 
                     _personToVisitContacts.Add(cWrapper);
                 }

@@ -47,10 +47,12 @@ namespace GarreNex
 			try
 			{
 				// false means the file is overwritten rather than appended to.
-				StreamWriter textWriter = new StreamWriter(iPath, false, Encoding.UTF8);
-				XmlSerializer xmlSerializer = new XmlSerializer(typeof(T));
-				xmlSerializer.Serialize(textWriter, val);
-				textWriter.Close();
+				using (StreamWriter textWriter = new StreamWriter(iPath, false, Encoding.UTF8))
+				{
+					XmlSerializer xmlSerializer = new XmlSerializer(typeof(T));
+					xmlSerializer.Serialize(textWriter, val);
+					textWriter.Close();
+				}
 			}
 			catch (Exception e)
 			{

@@ -140,7 +140,7 @@ namespace GarreNex.Data.Model
                     {
                         result = "Email must be less than 100 characters";
                     }
-                    else if (!Helper.isValidEmailFormat(Email) && Email.Length > 0)
+                    else if (!Helper.isValidEmailFormat(Email) && Email.Trim().Length > 0)
                     {
                         result = "Invalid Email";
                     }

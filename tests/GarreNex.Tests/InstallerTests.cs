@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Configuration.Install;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using Xunit;
 
@@ -49,7 +50,8 @@ namespace GarreNex.Tests
             var installer = new Host();
             installer.Context = new InstallContext();
             installer.Context.Parameters["INSTALLDIR"] = installDir;
-            installer.RunInstall(new Hashtable());
+            // No COM here for the desktop shortcut, the last step: the custom action logs it and fails the setup.
+            Assert.ThrowsAny<Exception>(() => installer.RunInstall(new Hashtable()));
         }
 
         private static string Log(string name)
@@ -70,7 +72,6 @@ namespace GarreNex.Tests
             var settings = XMLManagement<GarreNexSettings>.ReadFromXML(Path.Combine(SettingsFolder.Path, "settings.xml"));
             Assert.Equal(2, settings.Contacts[0].sipaddress.Count);
             Assert.Equal(2, settings.Languages.Count);
-            // No COM here for the desktop shortcut: the custom action's catch logs it, after the settings.
             Assert.Contains("CreateShortcut", Log("afterinstall.log"));
             Assert.Null(Log("successInstall.log"));
         }
@@ -87,8 +88,20 @@ namespace GarreNex.Tests
                 "<ShowRegistration>true</ShowRegistration></root>");
             File.WriteAllText(Path.Combine(SettingsFolder.Path, "interface.xml"),
                 "<?xml version=\"1.0\" encoding=\"utf-8\"?><root><MenuBackgroundColor>#FF112233</MenuBackgroundColor></root>");
+            // The earlier install's extracted library is still in the program folder beside the new archive.
+            string x64 = Path.Combine(installDir, "x64");
+            Directory.CreateDirectory(x64);
+            File.WriteAllText(Path.Combine(x64, "native.dll"), "old");
+            using (ZipArchive archive = ZipFile.Open(Path.Combine(x64, "native.zip"), ZipArchiveMode.Create))
+            using (StreamWriter entry = new StreamWriter(archive.CreateEntry("native.dll").Open()))
+            {
+                entry.Write("new");
+            }
 
             Install();
+
+            Assert.Equal("new", File.ReadAllText(Path.Combine(x64, "native.dll")));
+            Assert.False(File.Exists(Path.Combine(x64, "native.zip")));
 
             var settings = XMLManagement<GarreNexSettings>.ReadFromXML(Path.Combine(SettingsFolder.Path, "settings.xml"));
             Assert.Equal("Hello", settings.WelcomeBanner);

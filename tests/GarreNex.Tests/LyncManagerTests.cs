@@ -139,11 +139,15 @@ namespace GarreNex.Tests
             // The cascade calls the next contact as soon as a call completes, before the client
             // has reported the timed-out conversation as disconnected.
             int completions = 0;
+            bool nextActiveCall = false;
             impatient.CallCompleted += () =>
             {
                 ended.Add(impatient.LyncActiveConversation);
                 if (Interlocked.Increment(ref completions) == 1)
+                {
                     impatient.StartVideoCall(next);
+                    nextActiveCall = next.ActiveCall;
+                }
             };
             var signedIn = new BlockingCollection<bool>();
             impatient.SignInCompleted += (ok, e) => signedIn.Add(ok);
@@ -158,6 +162,7 @@ namespace GarreNex.Tests
             WaitFor(() => impatient.LyncActiveConversation.Modalities[ModalityTypes.AudioVideo].State == ModalityState.Connecting);
             Assert.NotSame(first, impatient.LyncActiveConversation);
             Assert.Same(impatient.LyncActiveConversation, Take(ended));
+            Assert.True(nextActiveCall);
             Conversation late;
             Assert.False(ended.TryTake(out late, 500));
         }
