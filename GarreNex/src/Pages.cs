@@ -92,7 +92,7 @@ namespace GarreNex
                 return _main;
             }
         }
-        public static UserControl GeReceptionPageNotSwitch // store & handle Receptionist UserControl, but not switch it
+        public static UserControl GetReceptionPageNotSwitch // store & handle Receptionist UserControl, but not switch it
         {
             get
             {

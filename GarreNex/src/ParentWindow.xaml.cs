@@ -236,7 +236,7 @@ namespace GarreNex
             contact.IsHungupFromHelloDoor = false;
             if (Switcher.currentScreen == ControlScreen.Receptionist)
             {
-                CurrentVideoFrame = ((Receptionist)Pages.GeReceptionPageNotSwitch).VidFrame;
+                CurrentVideoFrame = ((Receptionist)Pages.GetReceptionPageNotSwitch).VidFrame;
             }
             IsEnableLyncFunctionButton = false;
             CallInProgressVisibility = Visibility.Visible;

@@ -51,12 +51,12 @@ namespace GarreNex
             // Each button takes an equal share after subtracting 20 per button for its margin.
             // Example: 600 high with 4 buttons gives (600 - 80) / 4 = 130, later capped to 100.
             // With nButtons 0 this divides by zero and yields infinity or NaN.
-            double wBtn = (height - nButtons * 20) / nButtons; // 20 - margin of button
+            double btnHeight = (height - nButtons * 20) / nButtons; // 20 - margin of button
             // Clamp the height to 35..100 so few buttons don't grow huge and many don't shrink
             // unreadable; 35 falls below 20-per-margin only when the dock is short.
-            wBtn =  wBtn > 35 ? wBtn : 35;
-            wBtn = wBtn > 100 ? 100 : wBtn;
-            SubMenuViewModelContext.SelectionButtonVM.BtnHeight = wBtn;
+            btnHeight =  btnHeight > 35 ? btnHeight : 35;
+            btnHeight = btnHeight > 100 ? 100 : btnHeight;
+            SubMenuViewModelContext.SelectionButtonVM.BtnHeight = btnHeight;
             // With multiple directories the main-window menu can be hidden entirely when it has
             // nothing to show.
             if (Switcher.pageSwitcher.Settings.IsMultipleDirectories)

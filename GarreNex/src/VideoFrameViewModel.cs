@@ -42,7 +42,7 @@ namespace GarreNex
 
         private double _vidFrameLeft;
         private double _vidFrameTop;
-        private double bordorHorizon;  //this should be zero because right now we always set the video panel to maximize the window frame
+        private double borderHorizon;  //this should be zero because right now we always set the video panel to maximize the window frame
                             //if want to have the border horizon at left and right set the value like 24 or change the video panel size
         private string _in_a_call_gif = AppDomain.CurrentDomain.BaseDirectory + ConfigurationManager.AppSettings["InAcallGif"];
         private string _loadingGifPath;
@@ -73,12 +73,12 @@ namespace GarreNex
             _parentWindow._lyncManager.CallCompleted += _lyncManager_CallCompleted;
             var borderX = ControlSource.Instance["HorizontalBorder"];
             // A missing or non-numeric HorizontalBorder setting falls back to a zero border.
-            bordorHorizon = double.TryParse(borderX, out bordorHorizon) ? bordorHorizon : 0;
+            borderHorizon = double.TryParse(borderX, out borderHorizon) ? borderHorizon : 0;
             LoadingGifPath = _in_a_call_gif;
             // Half the border goes on the left because the video width is reduced by the whole
             // border. With a panel 800 wide and a border of 24, the video sits at x = 12 and is
             // 776 wide, leaving 12 on each side.
-            _vidFrameLeft = bordorHorizon == 0 ? 0 : bordorHorizon / 2;
+            _vidFrameLeft = borderHorizon == 0 ? 0 : borderHorizon / 2;
             _vidFrameTop = 0;
 
         }
@@ -226,7 +226,7 @@ namespace GarreNex
                         videoChannel.CaptureVideoWindow.SetWindowPosition(
                             (int) _vidFrameLeft, 
                             (int) _vidFrameTop,
-                            (int) (vidPanelCapture.Width - bordorHorizon),
+                            (int) (vidPanelCapture.Width - borderHorizon),
                             vidPanelCapture.Height);
 
                         videoChannel.CaptureVideoWindow.WindowStyle = (int)WindowStyle;
@@ -243,7 +243,7 @@ namespace GarreNex
                         videoChannel.RenderVideoWindow.SetWindowPosition(
                                 (int) _vidFrameLeft,
                             (int) _vidFrameTop,
-                            (int) (vidPanel.Width - bordorHorizon),
+                            (int) (vidPanel.Width - borderHorizon),
                             vidPanel.Height
                             );
 
