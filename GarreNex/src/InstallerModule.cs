@@ -413,7 +413,7 @@ namespace GarreNex
             {
                 base.OnAfterInstall(savedState);
                 targetDir = Context.Parameters["INSTALLDIR"];
-                localAppdata = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData); ;
+                localAppdata = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData);
                 localAppdata = System.IO.Path.Combine(localAppdata, "GarreNex");
                 if (!Directory.Exists(localAppdata))
                 {

@@ -553,8 +553,6 @@ namespace GarreNex
                     Modality modality = (source as Conversation).Modalities[ModalityTypes.AudioVideo];
                     if (modality.CanInvoke(ModalityAction.Connect))
                     {
-                        object[] args = { modality, "CONNECT" };
-
                         try
                         {
                             _VideoChannel = (modality as AVModality).VideoChannel;

@@ -153,7 +153,7 @@ namespace GarreNex
             foreach (GarreNex.CompanyContact cmp in parent.Settings.Companies)
             {
                 Companies.Add(cmp);
-            };
+            }
         }
         /// <summary>
         /// Sets the logo size. With a single directory, one company takes the full screen width

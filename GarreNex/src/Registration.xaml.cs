@@ -314,7 +314,6 @@ namespace GarreNex
             // The popup is Hidden, not Collapsed, so it still takes part in layout and has a real
             // width here.
             var _width = this.scrollPersonToVisit.ActualWidth;
-            var _height = this.scrollPersonToVisit.ActualHeight;
             // Card width is the list width minus 58 minus the scroll bar width from resources. For
             // example, 700 - 58 - 20 = 622, which is above 560 and so gets font size 20.
             ContactCardSize = _width - 58 - double.Parse((ControlSource.Instance["ScrollBarWidthInLookUp"]), CultureInfo.InvariantCulture);
